@@ -20,7 +20,7 @@ namespace SteamBuildID
         /// </summary>
         public void Awake()
         {
-            var applyChanges = false;
+            var changesApplied = false;
 
             On.RoR2.RoR2Application.OnLoad += (orig, self) =>
             {
@@ -30,13 +30,13 @@ namespace SteamBuildID
 
                 // OnLoad can fire more than once, and the flag keeps the IL hooks from being
                 // registered again each time.
-                if (applyChanges) return;
+                if (changesApplied) return;
 
                 var buildId = self.steamworksClient.BuildId;
 
                 ModifyIl(buildId);
 
-                applyChanges = true;
+                changesApplied = true;
             };
         }
 
