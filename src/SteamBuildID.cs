@@ -32,9 +32,7 @@ namespace SteamBuildID
                 // registered again each time.
                 if (changesApplied) return;
 
-                var buildId = self.steamworksClient.BuildId;
-
-                ModifyIl(buildId);
+                ModifyIl(self.steamworksClient.BuildId);
 
                 changesApplied = true;
             };
