@@ -81,16 +81,16 @@ namespace SteamBuildID
                         // The delegate takes the string at the top of the stack and gives back a
                         // string in its place. "MOD" and the build number both come out as the
                         // build number.
-                        c.EmitDelegate<RuntimeILReferenceBag.FastDelegateInvokers.Func<string, string>>((i) =>
+                        c.EmitDelegate<RuntimeILReferenceBag.FastDelegateInvokers.Func<string, string>>((lobbyBuildId) =>
                         {
-                            if (i == "MOD" || i == TextSerialization.ToStringInvariant(buildId))
+                            if (lobbyBuildId == "MOD" || lobbyBuildId == TextSerialization.ToStringInvariant(buildId))
                             {
                                 Debug.Log(il);
-                                Debug.Log(i);
+                                Debug.Log(lobbyBuildId);
                                 return TextSerialization.ToStringInvariant(buildId);
                             }
 
-                            return i;
+                            return lobbyBuildId;
                         });
                         break;
 
